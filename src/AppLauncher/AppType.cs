@@ -1,0 +1,11 @@
+namespace AppLauncher
+{
+    public enum AppType
+    {
+        Unknown,
+        MS_Office,
+        WindowsExplorer,
+        InternetExplorer,
+        Chrome
+    }
+}
