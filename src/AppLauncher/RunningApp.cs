@@ -174,16 +174,15 @@ namespace AppLauncher
                         if (path.Trim().ToLower() != System.Windows.Forms.Application.ExecutablePath.Trim().ToLower())
                         {
                             // CommandLine can be null for processes whose details are not
-                            // readable; ParseArguments turns null into an empty string, but
-                            // calling ToString on a null value would throw first.
-                            string[] arguments = ParseArguments(queryObj["CommandLine"].ToString());
+                            // readable; ParseArguments turns null into an empty string.
+                            string[] arguments = ParseArguments(queryObj["CommandLine"]?.ToString());
 
                             string argument = "";
                             if (arguments.Length > 1)
                             {
                                 // Index 0 is the executable itself, so only the first token after
                                 // it is kept as the argument; any further arguments are dropped.
-                                argument = ParseArguments(queryObj["CommandLine"].ToString())[1].Trim();
+                                argument = arguments[1].Trim();
                             }
 
                             string name = Path.GetFileNameWithoutExtension(path);
@@ -256,7 +255,7 @@ namespace AppLauncher
                 }
 
                 //if its running get other live info
-                var match = runningApps.Find(s => s.FullPath == app.FullPath);
+                var match = runningApps.Find(s => s.FullPath.Trim().ToUpper() == app.FullPath.Trim().ToUpper());
 
                 if (match != null)
                 {

@@ -24,7 +24,17 @@ namespace AppLauncher
         public DateTime CreatedDate { get; set; }
         public string Description { get; set; }
         public List<RunningApp> AppsSet { get; set; }
+        /// <summary>
+        /// The colour itself is not serialized. FontColorData carries it as text and rebuilds it on
+        /// load.
+        /// </summary>
+        [XmlIgnore]
         public Color FontColor { get; set; }
+        public string FontColorData
+        {
+            get { return new ColorConverter().ConvertToInvariantString(FontColor); }
+            set { FontColor = (Color)new ColorConverter().ConvertFromInvariantString(value); }
+        }
 
         private Image _IconofSet;
         /// <summary>
