@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 
 namespace AppLauncher.Tests
 {
@@ -20,6 +21,11 @@ namespace AppLauncher.Tests
             FullPath = Path.Combine(Folder, name);
             File.Copy("/bin/sleep", FullPath);
             Process = Process.Start(new ProcessStartInfo(FullPath, argument) { WorkingDirectory = Folder, UseShellExecute = false });
+            // Process.Start returns before the copy is executed: wait until the process shows it.
+            while (!File.ReadAllText("/proc/" + Process.Id + "/cmdline").StartsWith(FullPath))
+            {
+                Thread.Sleep(10);
+            }
         }
 
         public void Dispose()

@@ -34,11 +34,15 @@ namespace AppLauncher.Tests
             using (var chrome = new CopyOfSleep("chrome", "600"))
             {
                 // Saved under a path that differs only in case and spaces: its documents are refreshed too.
-                var running = new RunningApp { FullPath = " " + chrome.FullPath.ToUpper(), DocumentPaths = new List<DocumentPath>
+                var running = new RunningApp
                 {
-                    new DocumentPath { Path = "600", Status = Status.NotRunning },
-                    new DocumentPath { Path = "700", Status = Status.Running }
-                } };
+                    FullPath = " " + chrome.FullPath.ToUpper(),
+                    DocumentPaths = new List<DocumentPath>
+                    {
+                        new DocumentPath { Path = "600", Status = Status.NotRunning },
+                        new DocumentPath { Path = "700", Status = Status.Running }
+                    }
+                };
                 var stopped = new RunningApp { FullPath = "/no/such/program", DocumentPaths = new List<DocumentPath> { new DocumentPath { Path = "600", Status = Status.Running } } };
 
                 RunningApp.RefreshAppsStatus(new List<RunningApp> { running, stopped });
