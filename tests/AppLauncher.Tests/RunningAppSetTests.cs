@@ -25,7 +25,7 @@ namespace AppLauncher.Tests
                     CreatedDate = new DateTime(2026, 12, 15),
                     FontColor = Color.Red,
                     IconofSet = new Bitmap(3, 2),
-                    AppsSet = RunningApp.GetRunningApps().Where(a => a.ProccessID == chrome.Process.Id).ToList()
+                    AppsSet = new List<RunningApp> { RunningAppTests.Captured(chrome) }
                 };
                 string oldName = set.Name, newName = NewName();
                 try

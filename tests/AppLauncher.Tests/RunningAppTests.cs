@@ -8,7 +8,7 @@ namespace AppLauncher.Tests
 {
     public class RunningAppTests
     {
-        private static RunningApp Captured(CopyOfSleep program)
+        internal static RunningApp Captured(CopyOfSleep program)
         {
             return RunningApp.GetRunningApps().Single(a => a.ProccessID == program.Process.Id);
         }
