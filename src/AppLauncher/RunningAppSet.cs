@@ -54,7 +54,7 @@ namespace AppLauncher
                 {
                     var stream = new MemoryStream();
                     (value).Save(stream, ImageFormat.Png);
-                    _IconofSetData = stream.GetBuffer();
+                    _IconofSetData = stream.ToArray();
                 }
 
             }
