@@ -82,7 +82,8 @@ namespace AppLauncher
         }
         public static RegistryKey AppSetsRegKey
         {
-            get { return AppRegKey == null ? null : AppRegKey.CreateSubKey(AppSets); }
+            // The parent key is opened once and closed here; the caller owns the returned key.
+            get { using (var appRegKey = AppRegKey) return appRegKey == null ? null : appRegKey.CreateSubKey(AppSets); }
         }
         #endregion
 
