@@ -101,10 +101,9 @@ namespace AppLauncher
 
         public void SaveToReg(bool NewOne = true)
         {
-            var app = this;
             // Only new sets are checked. With NewOne false, an existing value of the same name is
             // overwritten.
-            if (NewOne && Exist(app.Name))
+            if (NewOne && Exist(Name))
             {
                 throw new Exception("The name you trying to use is already exist");
             }
@@ -113,11 +112,11 @@ namespace AppLauncher
             {
                 if (AppSetsRegKey == null) return;
                 XmlSerializer serializer = new XmlSerializer(typeof(RunningAppSet));
-                serializer.Serialize(sww, app);
+                serializer.Serialize(sww, this);
                 var str = sww.ToString();
 
                 // The value name is the set name and the data is the whole set as XML.
-                AppSetsRegKey.SetValue(app.Name, str, RegistryValueKind.String);
+                AppSetsRegKey.SetValue(Name, str, RegistryValueKind.String);
             }
         }
 
@@ -240,9 +239,7 @@ namespace AppLauncher
 
             // Every document path of x needs an exact, case-sensitive match among y's documents.
             // An x with no documents therefore matches any y with the same program path.
-            var result = x.DocumentPaths.TrueForAll(dx => y.DocumentPaths.Exists(dy => dx.Path == dy.Path));
-
-            return result;
+            return x.DocumentPaths.TrueForAll(dx => y.DocumentPaths.Exists(dy => dx.Path == dy.Path));
         }
 
         public int GetHashCode(RunningApp obj)
