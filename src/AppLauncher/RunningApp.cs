@@ -471,7 +471,7 @@ namespace AppLauncher
                 if (!inQuote && parmChars[index] == ' ')
                     parmChars[index] = '\n';
             }
-            return (new string(parmChars)).Split('\n');
+            return new string(parmChars).Split('\n');
         }
 
         private enum ExplorerType

@@ -53,7 +53,7 @@ namespace AppLauncher
                 else
                 {
                     var stream = new MemoryStream();
-                    (value).Save(stream, ImageFormat.Png);
+                    value.Save(stream, ImageFormat.Png);
                     _IconofSetData = stream.ToArray();
                 }
 
